@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Resources;
 using BrivoTra.Properties;
 using BrivoTra.Classes;
+using BrivoTra.Classes.ClientObjects;
 
 namespace BrivoTra.Services {
     public static class StateService {

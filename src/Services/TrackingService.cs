@@ -6,7 +6,6 @@ using System.Net;
 using System.IO;
 using System.Net.Cache;
 using BrivoTra.Classes.XMLObjects;
-using BrivoTra.Forms;
 using System.Windows;
 using BrivoTra.Properties;
 using System.Web;

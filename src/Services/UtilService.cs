@@ -9,7 +9,6 @@ using System.Management;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using BrivoTra.Properties;
-using BrivoTra.ViewModels;
 
 namespace BrivoTra.Services
 {
