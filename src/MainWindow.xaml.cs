@@ -40,6 +40,8 @@
       public void Init() {
         InitializeComponent();
         BackgroundImage.Source = ResourceService.MW_BackgroundImage as ImageSource;
+        CloseImage.Source = ResourceService.GetButtonImage("Close");
+        MinimizeImage.Source = ResourceService.GetButtonImage("Minimize");
         Title = StateService.GameName;
 
         foreach (XO_Link Link in ResourceService.GetLinkList()) {

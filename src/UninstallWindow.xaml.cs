@@ -31,6 +31,8 @@ namespace BrivoTra
 		private void Init(object sender, RoutedEventArgs e)
 		{
 			this.BackgroundImage.Source = ResourceService.MW_BackgroundImage;
+			this.CloseImage.Source = ResourceService.GetButtonImage("Close");
+			this.MinimizeImage.Source = ResourceService.GetButtonImage("Minimize");
             this.DialogUninstall.TextContent = ResourceService.GetString("Uninstall");
             
             foreach(var link in ResourceService.GetLinkList())

@@ -44,6 +44,10 @@ namespace BrivoTra.Controls
         
         private string GetDefaultPath()
         {
+            if (StateService.DefaultInstallParentPath != null)
+            {
+                return System.IO.Path.Combine(StateService.DefaultInstallParentPath, StateService.DefaultInstallPath);
+            }
             return "C:\\GarrezaGames\\Ironsight";
         }
 

@@ -161,6 +161,7 @@ namespace BrivoTra.Services
                 call.AddCustomValue("httpcode", 0);
             }
             call.AddCustomValue("errormsg", error.Message);
+            Send(call);
         }
 
         internal static void ExtractStart(int files, long size)

@@ -105,7 +105,7 @@ namespace BrivoTra.Services
                 // Element 0 is the path of the running program, so the shortcut relaunches it.
                 // IsResume accepts only "--resume" followed by one path.
                 string ap = Environment.GetCommandLineArgs()[0];
-                ShortcutService.CreateShortCut(fn, ap, "--resume \" & chr(34) & \"" + StateService.LocalInstallPath + "\" & chr(34) & \"");
+                ShortcutService.CreateShortCut(fn, ap, "--resume \"" + StateService.LocalInstallPath + "\"");
             }
             catch { }
         }
