@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -103,13 +104,6 @@ namespace BrivoTra.Tests
             Assert.True(Task.Run(() => downloader.Download()).Wait(TimeSpan.FromSeconds(30)));
         }
 
-        private long Sum(List<long> values)
-        {
-            long sum = 0;
-            foreach (long value in values) sum += value;
-            return sum;
-        }
-
         [Fact]
         public void WholeDownloadEndsAtLocalPathAndReportsEveryByte()
         {
@@ -118,7 +112,7 @@ namespace BrivoTra.Tests
 
             Assert.Equal(Data, File.ReadAllBytes(part.LocalPath));
             Assert.False(File.Exists(part.LocalPath + ".part"));
-            Assert.Equal(Data.Length, Sum(Deltas));
+            Assert.Equal(Data.Length, Deltas.Sum());
             Assert.Equal(1, Completed);
             Assert.Empty(Errors);
             Assert.Equal(new string[] { null }, Ranges);
@@ -135,7 +129,7 @@ namespace BrivoTra.Tests
 
             Assert.Equal(new[] { "bytes=100000-" }, Ranges);
             Assert.Equal(Data, File.ReadAllBytes(part.LocalPath));
-            Assert.Equal(Data.Length, Sum(Deltas));
+            Assert.Equal(Data.Length, Deltas.Sum());
             Assert.Equal(1, Completed);
         }
 
