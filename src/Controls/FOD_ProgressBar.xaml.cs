@@ -126,7 +126,9 @@ namespace BrivoTra.Controls
         internal void DownloadComplete()
         {
             ProgressText.Text = ResourceService.GetString("DownloadComplete");            
-            // Completion sets the full width directly, without animation.
+            // Completion sets the full width directly, without animation. The storyboard's held
+            // width is removed first, since it would hide the local value.
+            Bar.BeginAnimation(WidthProperty, null);
             Bar.Width = StateService.ProgressBarWidthPerPercent * 100;
         }
 
@@ -143,6 +145,7 @@ namespace BrivoTra.Controls
         internal void StartExtract()
         {
             ProgressText.Text = "";
+            Bar.BeginAnimation(WidthProperty, null);
             Bar.Width = 0;
             ExtractText.Text = "";
             Percent = 0;

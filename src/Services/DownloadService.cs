@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
@@ -85,6 +86,8 @@ namespace BrivoTra.Services {
                         ToDownloadContainerParts.Add(part);
                     }
 
+                } else {
+                    Downloader_OnComplete(part);
                 }
             }
             CurrentDownloadThreads = 0;
@@ -165,17 +168,18 @@ namespace BrivoTra.Services {
             StateService.MainWindow.OnDownloadError(Error, Fatal);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void Downloader_OnComplete(XO_ContainerPart Part)
         {
             if (Completed.Contains(Part.Filename)) return;          
             Completed.Add(Part.Filename);
             CompletedParts++;
             
-            IsDownloading = false;
             if (CurrentDownloadThreads != -1) {
                 CurrentDownloadThreads--;
             }
             if (CompletedParts == ResourceService.ClientContainerParts.Count) {
+                IsDownloading = false;
                 StateService.MainWindow.OnAllDownloadsComplete();
                 long realsize = 0;              
                 foreach (XO_ContainerBox container in ResourceService.ClientContainerBoxes) {
@@ -201,7 +205,7 @@ namespace BrivoTra.Services {
                     SetupExtractor(bbox);
                     GASystem.Instance = null;
                 }                
-            } else {
+            } else if (CurrentDownloadThreads != -1) {
                 NextDownloadThread();
             }
             try {
@@ -223,6 +227,7 @@ namespace BrivoTra.Services {
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void Downloader_OnProgress(XO_ContainerPart Part, long Downloaded, int Percent, TimeSpan Timespan, double Speed)
         {
             StateService.DownloadedBytes += Downloaded;
@@ -261,8 +266,11 @@ namespace BrivoTra.Services {
         {
             foreach (XO_ContainerPart part in ResourceService.ClientContainerParts) {
 
-                if (part.Downloader != null) {
-                    part.Downloader.Download();
+                // Parts that were downloading go on from their .part files, each on its own thread
+                // again; parts not yet started are still queued for NextDownloadThread.
+                if (part.Downloader != null && !Completed.Contains(part.Filename)) {
+                    part.DownloadThread = new Thread(part.Downloader.Download);
+                    part.DownloadThread.Start();
                 }
 
             }

@@ -22,6 +22,7 @@ namespace BrivoTra.Services {
             if (InstallPath == null) {
                 RegistryKey rootKey = GetRootKey(UninstallRootKey);
                 InstallPath = (string)rootKey.GetValue("LocalInstallPath");
+                rootKey.Close();
             }
 
             return InstallPath;
@@ -50,10 +51,12 @@ namespace BrivoTra.Services {
             RegistryKey regKey = Registry.LocalMachine.OpenSubKey(RootKey, true);
             try {
                 regKey.DeleteSubKey(Resources.GameKey, true);
-                regKey.Close();
             }
             catch (Exception ex) {
                 Debug.WriteLine("# Error while deleting key: " + ex.Message.ToString());
+            }
+            finally {
+                regKey?.Close();
             }
         }
 

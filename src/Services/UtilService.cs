@@ -236,7 +236,7 @@ namespace BrivoTra.Services
             {
                 // An empty name or target means no shortcut is wanted.
                 if (StateService.CreateShortcutName == "" || StateService.CreateShortcutTarget == "") return;
-                if (File.Exists(StateService.CreateShortcutName + ".lnk")) return;
+                if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) + "\\" + StateService.CreateShortcutName + ".lnk")) return;
                 // TrimEnd avoids a doubled separator: "D:\Games\" and "run.exe" give
                 // "D:\Games\run.exe".
                 string tp = StateService.LocalInstallPath.TrimEnd('\\') + "\\" + StateService.CreateShortcutTarget;
@@ -271,7 +271,7 @@ namespace BrivoTra.Services
             try
             {
                 if (StateService.CreateShortcutName == "" || StateService.CreateShortcutTarget == "") return;
-                if (File.Exists(StateService.CreateShortcutName + ".lnk")) return;
+                if (File.Exists(GetStartMenuSubFolder() + "\\" + StateService.CreateShortcutName + ".lnk")) return;
                 string tp = StateService.LocalInstallPath.TrimEnd('\\') + "\\" + StateService.CreateShortcutTarget;
                 string appfolder = GetStartMenuSubFolder();
                 // Creates the group folder and the app folder in one call, and does nothing if
@@ -288,7 +288,7 @@ namespace BrivoTra.Services
             try
             {
                 if (StateService.CreateUninstallShortcutName == "" || StateService.CreateUninstallShortcutTarget == "") return;
-                if (File.Exists(StateService.CreateUninstallShortcutName + ".lnk")) return;
+                if (File.Exists(GetStartMenuSubFolder() + "\\" + StateService.CreateUninstallShortcutName + ".lnk")) return;
                 string tp = StateService.LocalInstallPath.TrimEnd('\\') + "\\" + StateService.CreateUninstallShortcutTarget;
                 string appfolder = GetStartMenuSubFolder();
                 Directory.CreateDirectory(appfolder);
@@ -303,10 +303,11 @@ namespace BrivoTra.Services
             string rootpath = GetStartMenuRootFolder();
             var d = new DirectoryInfo(rootpath);
             var subdirs = d.GetDirectories();
-            // With fewer than two subfolders the whole root, group included, is removed. Otherwise
-            // only this app's subfolder goes, which leaves other entries in the group.
+            // When a group is set and holds no subfolder but this app's, the whole group folder is
+            // removed. Otherwise only this app's subfolder goes, which leaves other entries in the
+            // group, and the Start Menu itself when the group is empty.
             // GetDirectories throws if the root is missing, and nothing here catches it.
-            if (subdirs.Length < 2) ShortcutService.DeleteShortCutFolder(rootpath);
+            if (StateService.AppStartmenuGroup != "" && subdirs.All(s => s.Name == StateService.AppName)) ShortcutService.DeleteShortCutFolder(rootpath);
             else
             {
                 string subpath = GetStartMenuSubFolder();

@@ -224,8 +224,7 @@ namespace BrivoTra.Services
             {
                 if (SrcText.Contains(e.Key))
                 {
-                    output = SrcText.Replace("{custom:" + e.Key + "}", e.Value);
-                    break;
+                    output = output.Replace("{custom:" + e.Key + "}", e.Value);
                 }
             }
             // These tokens are replaced on every call, so the hardware IDs are generated again

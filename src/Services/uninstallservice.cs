@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Resources;
+using System.Threading;
 
 namespace BrivoTra.Services {
 
@@ -57,7 +58,7 @@ namespace BrivoTra.Services {
                             File.Delete(file);
                         } else {
                             Debug.WriteLine("# could not delete file: " + file);
-                            NumFilesDeleted++;
+                            Interlocked.Increment(ref NumFilesDeleted);
                             // Missing files raise no Deleted event, so they are counted here to
                             // let progress still reach 100. For example, 1 of 3 files gives
                             // ceil(33.3) = 34.
@@ -79,7 +80,7 @@ namespace BrivoTra.Services {
             // deletion, so each listed file adds to the count once. Deletes under the install
             // folder that are not on the list also add to the count.
             watcher.Deleted += new FileSystemEventHandler((object s, FileSystemEventArgs e) => {
-                NumFilesDeleted += 1;
+                Interlocked.Increment(ref NumFilesDeleted);
                 int progress = (int)Math.Ceiling((double)NumFilesDeleted / (double)UninstallFilePaths.Length * 100.00);
                 callback(progress);
             });
