@@ -236,11 +236,12 @@ namespace BrivoTra.Services
             {
                 // An empty name or target means no shortcut is wanted.
                 if (StateService.CreateShortcutName == "" || StateService.CreateShortcutTarget == "") return;
-                if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) + "\\" + StateService.CreateShortcutName + ".lnk")) return;
+                string fn = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) + "\\" + StateService.CreateShortcutName + ".lnk";
+                if (File.Exists(fn)) return;
                 // TrimEnd avoids a doubled separator: "D:\Games\" and "run.exe" give
                 // "D:\Games\run.exe".
                 string tp = StateService.LocalInstallPath.TrimEnd('\\') + "\\" + StateService.CreateShortcutTarget;
-                ShortcutService.CreateShortCut(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) + "\\" + StateService.CreateShortcutName + ".lnk", tp, "");
+                ShortcutService.CreateShortCut(fn, tp, "");
             }
             catch { }
         }
@@ -271,9 +272,9 @@ namespace BrivoTra.Services
             try
             {
                 if (StateService.CreateShortcutName == "" || StateService.CreateShortcutTarget == "") return;
-                if (File.Exists(GetStartMenuSubFolder() + "\\" + StateService.CreateShortcutName + ".lnk")) return;
                 string tp = StateService.LocalInstallPath.TrimEnd('\\') + "\\" + StateService.CreateShortcutTarget;
                 string appfolder = GetStartMenuSubFolder();
+                if (File.Exists(appfolder + "\\" + StateService.CreateShortcutName + ".lnk")) return;
                 // Creates the group folder and the app folder in one call, and does nothing if
                 // they exist.
                 Directory.CreateDirectory(appfolder);
@@ -288,9 +289,9 @@ namespace BrivoTra.Services
             try
             {
                 if (StateService.CreateUninstallShortcutName == "" || StateService.CreateUninstallShortcutTarget == "") return;
-                if (File.Exists(GetStartMenuSubFolder() + "\\" + StateService.CreateUninstallShortcutName + ".lnk")) return;
                 string tp = StateService.LocalInstallPath.TrimEnd('\\') + "\\" + StateService.CreateUninstallShortcutTarget;
                 string appfolder = GetStartMenuSubFolder();
+                if (File.Exists(appfolder + "\\" + StateService.CreateUninstallShortcutName + ".lnk")) return;
                 Directory.CreateDirectory(appfolder);
                 ShortcutService.CreateShortCut(appfolder + "\\" + StateService.CreateUninstallShortcutName + ".lnk", tp, "");
             }
