@@ -12,9 +12,9 @@ using System.Windows.Forms;
 
 namespace BrivoTra
 {
-	public partial class SpashWindow : Window
+	public partial class SplashWindow : Window
 	{
-		public SpashWindow()
+		public SplashWindow()
 		{
 			this.InitializeComponent();
 		}
