@@ -43,11 +43,11 @@ namespace BrivoTra.Services
             }
 
             // Sends only when the percent lands exactly on a boundary registered by an earlier
-            // call, and tmp limits each value to one send. A boundary that the reported percent
-            // jumps over is never sent.
-            if (DownloadPercentFinished.Contains(percent) && !tmp.Contains(percent))
+            // call, and SentDownloadPercents limits each value to one send. A boundary that the
+            // reported percent jumps over is never sent.
+            if (DownloadPercentFinished.Contains(percent) && !SentDownloadPercents.Contains(percent))
             {
-                tmp.Add(percent);
+                SentDownloadPercents.Add(percent);
                 DownloadPercentFinished.Add(percent);
 
                 TrackingCall call = TrackingCall.Create("DownloadProgress");
@@ -64,16 +64,16 @@ namespace BrivoTra.Services
         internal static void ExtractProgress(int filecount, int filesize)
         {
             // Same boundary scheme as DownloadProgress, keyed on filecount and the install
-            // interval, with tmp2 limiting each value to one send.
+            // interval, with SentExtractFileCounts limiting each value to one send.
             int nextpercentinterval = UtilService.GetNextInstallProgress(filecount);
             if (InstallPercentFinished.Contains(nextpercentinterval) == false)
             {
                 InstallPercentFinished.Add(nextpercentinterval); //Immediately add the next percent so that there are no multi definitions
             }
 
-            if (InstallPercentFinished.Contains(filecount) && !tmp2.Contains(filecount))
+            if (InstallPercentFinished.Contains(filecount) && !SentExtractFileCounts.Contains(filecount))
             {
-                tmp2.Add(filecount);
+                SentExtractFileCounts.Add(filecount);
                 InstallPercentFinished.Add(filecount);
 
                 TrackingCall call = TrackingCall.Create("ExtractProgress");
@@ -298,7 +298,7 @@ namespace BrivoTra.Services
                 System.Diagnostics.Debug.WriteLine("Error occured: " + e.Error.Message);
         }
 
-        private static List<int> tmp = new List<int>();
-        private static List<int> tmp2 = new List<int>();
+        private static List<int> SentDownloadPercents = new List<int>();
+        private static List<int> SentExtractFileCounts = new List<int>();
     }
 }
