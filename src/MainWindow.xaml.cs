@@ -61,7 +61,6 @@
 
       public bool CompileUninstaller() {
         CodeDomProvider provider = CodeDomProvider.CreateProvider("CSharp");
-        string InstallPath = System.IO.Path.GetFullPath("./");
         string OutputPath = System.IO.Path.Combine(StateService.LocalInstallPath, "uninstall.exe");
 
         CompilerParameters options = new CompilerParameters();
@@ -75,7 +74,7 @@
         Assembly executingAssembly = this.GetType().Assembly;
         // Only the file name is embedded, so the uninstaller and the copied installer have to sit
         // in the same folder.
-        string DownloaderName = System.IO.Path.GetFileName(executingAssembly.CodeBase.ToString());
+        string DownloaderName = System.IO.Path.GetFileName(executingAssembly.CodeBase);
 
         // The generated program resolves "./" against its working directory, not its own location.
         // It starts the file named DownloaderName found there with /uninstallprompt.
@@ -94,9 +93,6 @@
                         {
                             string installFolder = System.IO.Path.GetFullPath(""./"");
                             string filePath = System.IO.Path.GetFullPath(Path.Combine(installFolder, """ + DownloaderName + @"""));
-                            string[] arr = new string[] {""Item title"",""New task"",""High Priority""};
-                            const string argsSeparator = "" "";
-                            string args = String.Join(argsSeparator, arr);
                             Process.Start(filePath, ""/uninstallprompt "");
                         }
                     }
@@ -147,8 +143,7 @@
           try {
             Assembly executingAssembly = this.GetType().Assembly;
 
-            var dynVersionInfo = executingAssembly.GetName().Version;
-            string DownloaderName = System.IO.Path.Combine(StateService.LocalInstallPath, System.IO.Path.GetFileName(executingAssembly.CodeBase.ToString()));
+            string DownloaderName = System.IO.Path.Combine(StateService.LocalInstallPath, System.IO.Path.GetFileName(executingAssembly.CodeBase));
 
             List<KeyValuePair<string, string>> Updates = new List<KeyValuePair<string, string>>() {
               new KeyValuePair<string, string>("DisplayName", StateService.GameName),
@@ -176,7 +171,7 @@
 
           }
           catch(Exception exc) {
-            Debug.WriteLine("# Exception in CreateUninstaller: " + exc.Message.ToString());
+            Debug.WriteLine("# Exception in CreateUninstaller: " + exc.Message);
             // The registry failure is kept as the inner exception under a single message for
             // callers.
             throw new System.Exception("An error occurred writing uninstall information to the registry.", exc);

@@ -174,9 +174,8 @@ namespace BrivoTra
         {
             System.Text.Encoding utf8 = new System.Text.UTF8Encoding();
             System.Text.Encoding win1252 = System.Text.Encoding.GetEncoding(1252);
-            System.Text.Encoding unicode = new System.Text.UTF8Encoding();
 
-            byte[] utf8Bytes = unicode.GetBytes(source);
+            byte[] utf8Bytes = utf8.GetBytes(source);
 
             byte[] win1252Bytes = System.Text.Encoding.Convert(utf8, win1252, utf8Bytes);
             string win1252String = win1252.GetString(win1252Bytes);

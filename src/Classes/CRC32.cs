@@ -58,7 +58,7 @@ namespace BrivoTra.Classes
                 {
                     // Shifts the running value right by one byte and XORs in the table entry for
                     // the low byte combined with the input byte.
-                    crc = (((crc & 0xFFFFFF00) / 0x100) & 0xFFFFFF) ^ pTable[(long)buffer[i] ^ (crc & 0xFF)];
+                    crc = (((crc & 0xFFFFFF00) / 0x100) & 0xFFFFFF) ^ pTable[buffer[i] ^ (crc & 0xFF)];
                 }
                 len -= buffer_size;
             }

@@ -53,7 +53,7 @@ namespace BrivoTra.Services {
                 regKey.DeleteSubKey(Resources.GameKey, true);
             }
             catch (Exception ex) {
-                Debug.WriteLine("# Error while deleting key: " + ex.Message.ToString());
+                Debug.WriteLine("# Error while deleting key: " + ex.Message);
             }
             finally {
                 regKey?.Close();

@@ -20,7 +20,7 @@ namespace BrivoTra.Services {
             try {
                 RegistryService.Cleanup();
             } catch (Exception e) {
-                Debug.WriteLine("# Uninstall exception: " + e.Message.ToString());
+                Debug.WriteLine("# Uninstall exception: " + e.Message);
             }
         }
 
@@ -66,7 +66,7 @@ namespace BrivoTra.Services {
                             callback(progress);
                         }
                     } catch (Exception e) {
-                        Debug.WriteLine("# EXPP: " + e.Message.ToString());
+                        Debug.WriteLine("# EXPP: " + e.Message);
                     }
                 }
             }
@@ -115,7 +115,7 @@ namespace BrivoTra.Services {
                 writer.AddResource("FilePaths", value);
                 writer.Close();
             } catch (Exception e) {
-                Debug.WriteLine("# Writing resources file FAILED: " + e.Message.ToString());
+                Debug.WriteLine("# Writing resources file FAILED: " + e.Message);
             }
         }
 
@@ -130,7 +130,7 @@ namespace BrivoTra.Services {
                 }
                 reader.Close();
             } catch (Exception e) {
-                Debug.WriteLine("# could not read resource file: " + e.Message.ToString());
+                Debug.WriteLine("# could not read resource file: " + e.Message);
             }
             // Returns 0 when the file is missing or cannot be read.
             return UninstallFilePaths != null ? UninstallFilePaths.Length : 0;

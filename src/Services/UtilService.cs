@@ -86,7 +86,7 @@ namespace BrivoTra.Services
         internal static string GenerateHWID()
         {
             HW_PROFILE_INFO hwProfileInfo = ProfileInfo();
-            string CPUGUID = hwProfileInfo.szHwProfileGuid.ToString();
+            string CPUGUID = hwProfileInfo.szHwProfileGuid;
             // "C:\Windows\system32" gives the drive letter "C".
             string volSerial = GetVolumeSerial(Environment.SystemDirectory.Substring(0, 1));
             return MD5(CPUGUID + volSerial);
@@ -193,8 +193,6 @@ namespace BrivoTra.Services
         internal static string GetUUID()
         {
             ManagementObjectSearcher Osc = new ManagementObjectSearcher("select UUID from Win32_ComputerSystemProduct");
-
-            int lenOfCollection = Osc.Get().Count;
             foreach (ManagementObject queryObj in Osc.Get())
             {
                 // The first result only, or "?" when there is none.
@@ -363,12 +361,11 @@ namespace BrivoTra.Services
 
         internal static bool IsResume()
         {
-            int numargs = Environment.GetCommandLineArgs().Length;
             String[] args = Environment.GetCommandLineArgs();
             bool isResume = false;
             // Only exactly three arguments (program, switch, path) count. Any other count returns
             // false.
-            switch(numargs){
+            switch(args.Length){
                 case 3:
                     if (String.Compare(args[1].ToLower(), "--resume") == 0)
                     {
