@@ -590,15 +590,14 @@
       }
 
       /// <summary>
-      /// This handler is bound to Closed in XAML, and the EventArgs parameter selects this
-      /// overload.
+      /// This handler is bound to Closed in XAML.
       /// </summary>
       private void Window_Closed(object sender, EventArgs e) {
         CleanupAndExit();
 
       }
 
-      private void FOD_Button_MouseDown(object sender, MouseButtonEventArgs e) {
+      private void PauseButton_MouseDown(object sender, MouseButtonEventArgs e) {
         if (PauseButton.Disabled)
           return;
 
@@ -614,10 +613,9 @@
       }
 
       /// <summary>
-      /// This handler is bound to Closing in XAML, and the CancelEventArgs parameter selects this
-      /// overload. Cancel is left unset, so closing proceeds.
+      /// This handler is bound to Closing in XAML. Cancel is left unset, so closing proceeds.
       /// </summary>
-      private void Window_Closed(object sender, CancelEventArgs e) {
+      private void Window_Closing(object sender, CancelEventArgs e) {
 
       }
 

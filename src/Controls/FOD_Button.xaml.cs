@@ -18,18 +18,18 @@ namespace BrivoTra.Controls
         /// missing.
         /// </summary>
         private Storyboard SB_MouseEnter, SB_MouseLeave;
-        public static readonly DependencyProperty P_ImageKey = DependencyProperty.Register("ImageKey", typeof(string), typeof(FOD_Button));
-        public static readonly DependencyProperty P_IDUI = DependencyProperty.Register("IgnoreDisabledUI", typeof(bool), typeof(FOD_Button), new PropertyMetadata(false));
+        public static readonly DependencyProperty ImageKeyProperty = DependencyProperty.Register("ImageKey", typeof(string), typeof(FOD_Button));
+        public static readonly DependencyProperty IgnoreDisabledUIProperty = DependencyProperty.Register("IgnoreDisabledUI", typeof(bool), typeof(FOD_Button), new PropertyMetadata(false));
         
         public string ImageKey
         {
             get
             {
-                return (string)GetValue(P_ImageKey);
+                return (string)GetValue(ImageKeyProperty);
             }
             set
             {
-                SetValue(P_ImageKey, value);
+                SetValue(ImageKeyProperty, value);
             }
         }
 
@@ -37,11 +37,11 @@ namespace BrivoTra.Controls
         {
             get
             {
-                return (bool)GetValue(P_IDUI);
+                return (bool)GetValue(IgnoreDisabledUIProperty);
             }
             set
             {
-                SetValue(P_IDUI, value);
+                SetValue(IgnoreDisabledUIProperty, value);
             }
         }
 

@@ -9,7 +9,7 @@ using BrivoTra.Services;
 namespace BrivoTra.Controls
 {
 	/// <summary>
-	/// Interaction logic for FOD_ExtractProgressbar.xaml
+	/// Interaction logic for FOD_ExtractProgressBar.xaml
 	/// </summary>
 	public partial class FOD_ExtractProgressBar
 	{
@@ -52,7 +52,7 @@ namespace BrivoTra.Controls
 			BeginStoryboard(EaseSB);
 		}
 
-		private void sb_BarAni_Comeplete(object sender, EventArgs e)
+		private void sb_BarAni_Complete(object sender, EventArgs e)
 		{
 		    
 		}
@@ -65,10 +65,10 @@ namespace BrivoTra.Controls
             PercentText.Text = Percent + "%";
 	    }
 
-		internal void SetExtractFile(int FP, string FileName)
+		internal void SetExtractFile(int percent, string FileName)
 		{
 		    // Sets Percent directly, bypassing SetPercent's forward-only check.
-		    Percent = FP;
+		    Percent = percent;
             FileCount++;
             // The ExtractingFile string is a format: {0} is this call's running count, {1} the
             // total, {2} the file name.

@@ -56,7 +56,7 @@ namespace BrivoTra.Controls
 			BeginStoryboard(EaseSB);            
         }
 
-        private void sb_BarAni_Comeplete(object sender, EventArgs e)
+        private void sb_BarAni_Complete(object sender, EventArgs e)
         {            
         }
 
@@ -92,14 +92,14 @@ namespace BrivoTra.Controls
         {
             int unit = 1024;
             string[] suffix = new string[] { "GB", "MB", "KB", "Bytes" };
-            long tmp = (long)Math.Pow(unit, suffix.Length - 1);
-            foreach (string X in suffix)
+            long unitBytes = (long)Math.Pow(unit, suffix.Length - 1);
+            foreach (string unitName in suffix)
             {
-                if (bytes > tmp)
+                if (bytes > unitBytes)
                 {
-                    return string.Format("{0:0.00} {1}", decimal.Divide(bytes, tmp), X);
+                    return string.Format("{0:0.00} {1}", decimal.Divide(bytes, unitBytes), unitName);
                 }
-                tmp /= unit;
+                unitBytes /= unit;
             }
             return "Done";
         }

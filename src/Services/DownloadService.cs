@@ -19,14 +19,14 @@ namespace BrivoTra.Services {
         static TimeSpan ElapsedTime;
         static TimeSpan EstimatedTime;
         static string FilePaths;
-        #region "Msic"
+        #region "Misc"
         private static int CompletedParts = 0;       
         static int AFileCount = 0;
         static int AFilesExtracted = 0;
         static int AExtractPercent = 0;
         static long ActualNeededBytes = 0;
         static long ActualDownloadedBytes = 0;
-        static long AExtratedSize = 0;
+        static long AExtractedSize = 0;
         static List<GASystem> GAInstances = new List<GASystem>(32);
         static int AllFilesTogether = 0;
         static List<XO_ContainerPart> OrderedContainerParts = new List<XO_ContainerPart>();
@@ -116,7 +116,7 @@ namespace BrivoTra.Services {
 
         internal static void ExtractionStopped()
         {
-            if(StateService.TrackingEnabled) TrackingService.ExtractStop(AFilesExtracted, AExtratedSize, true);
+            if(StateService.TrackingEnabled) TrackingService.ExtractStop(AFilesExtracted, AExtractedSize, true);
         }
 
         internal static void DownloadStopped()
@@ -139,7 +139,7 @@ namespace BrivoTra.Services {
         private static void Gas_OnFileExtracted(string file, int filesize)
         {
             AFilesExtracted++;
-            AExtratedSize += filesize;
+            AExtractedSize += filesize;
 
             AExtractPercent = UtilService.CalculatePercent(AFilesExtracted, AllFilesTogether);
 

@@ -24,9 +24,9 @@ namespace BrivoTra.Services {
 
         #region Constructors (1) 
 
-        public PreReqs(string nFilePath, string sParams)
+        public PreReqs(string sFilePath, string sParams)
         {
-            _sFilePath = nFilePath;
+            _sFilePath = sFilePath;
             _sParams = sParams;
 
         }
