@@ -39,7 +39,7 @@
 
       public void Init() {
         InitializeComponent();
-        BackgroundImage.Source = ResourceService.MW_BackgroundImage as ImageSource;
+        BackgroundImage.Source = ResourceService.MW_BackgroundImage;
         CloseImage.Source = ResourceService.GetButtonImage("Close");
         MinimizeImage.Source = ResourceService.GetButtonImage("Minimize");
         Title = StateService.GameName;

@@ -62,7 +62,7 @@ namespace BrivoTra.Services {
                             // Missing files raise no Deleted event, so they are counted here to
                             // let progress still reach 100. For example, 1 of 3 files gives
                             // ceil(33.3) = 34.
-                            int progress = (int)Math.Ceiling((double)NumFilesDeleted / (double)UninstallFilePaths.Length * 100.00);
+                            int progress = (int)Math.Ceiling((double)NumFilesDeleted / UninstallFilePaths.Length * 100.00);
                             callback(progress);
                         }
                     } catch (Exception e) {
@@ -81,7 +81,7 @@ namespace BrivoTra.Services {
             // folder that are not on the list also add to the count.
             watcher.Deleted += new FileSystemEventHandler((object s, FileSystemEventArgs e) => {
                 Interlocked.Increment(ref NumFilesDeleted);
-                int progress = (int)Math.Ceiling((double)NumFilesDeleted / (double)UninstallFilePaths.Length * 100.00);
+                int progress = (int)Math.Ceiling((double)NumFilesDeleted / UninstallFilePaths.Length * 100.00);
                 callback(progress);
             });
             watcher.EnableRaisingEvents = true;
